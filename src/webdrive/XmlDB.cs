@@ -1,0 +1,144 @@
+using System;
+using System.Web;
+using System.Collections;
+using System.Data;
+using System.IO;
+
+namespace SAV
+{
+	public class XmlDB
+	{
+		DataSet CurDB=new DataSet();
+		
+		public XmlDB()
+		{
+		}
+
+		public XmlDB(string dbfilepath)
+		{
+			CurDB.ReadXml(dbfilepath);
+		}
+		
+		public UserInfo UserExist(string flogin,string fpassword)
+		{
+			DataRowCollection mymembers;
+			string Id;
+			string Login;
+			string Password;
+			mymembers=CurDB.Tables["Users"].Rows;
+ 
+			foreach(DataRow dr in mymembers)
+			{
+
+				Id=(string) dr["id"];
+				Login=(string) dr["login"];
+				Password=(string)dr["password"];
+
+				if (Login==flogin && Password==fpassword)
+				{
+					UserInfo myUserInfo=new UserInfo();
+					myUserInfo.id=Id;
+					myUserInfo.login=Login;
+					myUserInfo.password=Password;
+					return(myUserInfo);
+				}
+			}
+			UserInfo retval=new UserInfo();
+			retval.id="-1";
+			retval.login="-1";
+			retval.password="-1";
+			return(retval);
+		}
+		
+		public UserConfig GetUserConfig(string id)
+		{
+			DataRowCollection myrights=CurDB.Tables["Rights"].Rows;
+			UserConfig myuserconfig=new UserConfig();
+			string Name;
+			string Val;
+			foreach(DataRow dr in myrights)
+			{
+				if ((string)(dr["Id"]) ==id)
+				{
+					Name=(string) dr["Name"];
+					Val=(string)dr["Val"];
+					myuserconfig.Config.Add(Name,Val);
+				}
+			}
+			return myuserconfig;
+		}
+
+		public WebDriveConfig GetWebDriveConfig(string BaseUrl)
+		{
+			string myFilePath=BaseUrl;
+			string myFilePath2="";
+
+			string[] arr=myFilePath.Split('\\');
+			for (int i=0;i<arr.Length-1;i++)
+			{
+				myFilePath2=myFilePath2+arr[i]+"\\";
+			}
+			
+			myFilePath=myFilePath2+"WebDriveConfig.xml";
+			string path=myFilePath2;
+			myFilePath2=myFilePath2+"WebDriveConfig.xml";
+
+			if (!File.Exists(myFilePath))
+			{
+				DataSet myDS=new DataSet();
+				myDS.Tables.Add("Config");
+				myDS.Tables["Config"].Columns.Add("DataPath");
+				myDS.Tables["Config"].Columns.Add("SpeedLimit");
+
+				DataRow dr;
+				dr=myDS.Tables["Config"].NewRow();
+				dr["DataPath"]=path+"webdrive";
+				dr["SpeedLimit"]="0";
+				myDS.Tables["Config"].Rows.Add(dr);
+
+				myDS.WriteXml(path+"WebDriveConfig.xml");
+			}
+			
+		
+			CurDB.ReadXml(myFilePath);
+			DataRowCollection myrights=CurDB.Tables["Config"].Rows;
+			string myXmlPath="";
+			string myDataPath="";		
+			string mySpeedLimit="";
+	
+			foreach (DataRow myrow in myrights)
+			{
+				myXmlPath=path+"\\Users.xml";
+				myDataPath=(string)myrow["DataPath"];
+				mySpeedLimit=(string)myrow["SpeedLimit"];
+			}
+			WebDriveConfig myConfig=new WebDriveConfig();
+			myConfig.XmlPath=myXmlPath;
+			myConfig.DataPath=myDataPath;
+			myConfig.SpeedLimit=Convert.ToInt32(mySpeedLimit);
+
+			return myConfig;
+		}
+	}
+
+	public class WebDriveConfig
+	{
+		public string XmlPath="";
+		public string DataPath="";
+		public string ImagesPath="";
+		public Int32 SpeedLimit=0;
+	}
+	
+	public class UserInfo
+	{
+		public string id="";
+		public string login="";
+		public string password="";
+	}
+
+	public class UserConfig
+	{
+		//Hashtable which contain the rights
+		public Hashtable Config=new Hashtable();
+	}
+}
