@@ -12,7 +12,7 @@ namespace SAV
 		private void Page_Load(object sender, System.EventArgs e)
 		{
 			Session["CurentUserConfig"] = null;
-			Response.Redirect("Webdrive.aspx");
+			Response.Redirect("WebDrive.aspx");
 		}
 
 		#region Code généré par le Concepteur Web Form

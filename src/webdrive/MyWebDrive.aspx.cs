@@ -32,10 +32,10 @@ namespace SAV
 			
 			if (CurentUserConfig==null)
 			{
-				Response.Redirect("Webdrive.aspx");
+				Response.Redirect("WebDrive.aspx");
 			}
 
-			LocalServerPath=wc.DataPath+"\\"+(string) CurentUserConfig["Login"]+"\\";
+			LocalServerPath=wc.DataPath+Path.DirectorySeparatorChar+(string) CurentUserConfig["Login"]+Path.DirectorySeparatorChar;
 			
 			if (!Directory.Exists(LocalServerPath))
 			{
@@ -61,13 +61,14 @@ namespace SAV
 			ArrayList myarr=getfileslist((string) CurentUserConfig["Login"]);
 			foreach(string myfile in myarr)
 			{
-				Response.Write(getfilefromfullpath(myfile));
+				string fname=Server.UrlEncode(getfilefromfullpath(myfile));
+				Response.Write("<a href=\"dlfile.aspx?dlfile="+fname+"\">"+getfilefromfullpath(myfile)+"</a> <a href=\"delete.aspx?fdel="+fname+"\">delete</a><br>");
 			}
 		}
 
 		public string getfilefromfullpath(string s)
 		{
-			string[] arr=s.Split('\\');
+			string[] arr=s.Split(Path.DirectorySeparatorChar);
 			return arr[arr.Length-1];
 			
 		}

@@ -102,7 +102,7 @@ namespace SAV
 			if (UserExist(flogin.Text,fpassword.Text))
 			{
 				Session.Add("CurentUserConfig",CurentUserConfig);
-				Response.Redirect("MyWebdrive.aspx");
+				Response.Redirect("MyWebDrive.aspx");
 			}
 			else
 			{

@@ -73,10 +73,10 @@ namespace SAV
 			string myFilePath=BaseUrl;
 			string myFilePath2="";
 
-			string[] arr=myFilePath.Split('\\');
+			string[] arr=myFilePath.Split(Path.DirectorySeparatorChar);
 			for (int i=0;i<arr.Length-1;i++)
 			{
-				myFilePath2=myFilePath2+arr[i]+"\\";
+				myFilePath2=myFilePath2+arr[i]+Path.DirectorySeparatorChar;
 			}
 			
 			myFilePath=myFilePath2+"WebDriveConfig.xml";
@@ -108,7 +108,7 @@ namespace SAV
 	
 			foreach (DataRow myrow in myrights)
 			{
-				myXmlPath=path+"\\Users.xml";
+				myXmlPath=path+"Users.xml";
 				myDataPath=(string)myrow["DataPath"];
 				mySpeedLimit=(string)myrow["SpeedLimit"];
 			}

@@ -31,10 +31,10 @@ namespace SAV
 			CurentUserConfig=(Hashtable) Session["CurentUserConfig"];	
 			if (CurentUserConfig==null)
 			{
-				Response.Redirect("Webdrive.aspx");
+				Response.Redirect("WebDrive.aspx");
 			}
 
-			LocalServerPath=wc.DataPath+"\\"+(string) CurentUserConfig["Login"]+"\\";
+			LocalServerPath=wc.DataPath+Path.DirectorySeparatorChar+(string) CurentUserConfig["Login"]+Path.DirectorySeparatorChar;
 			
 			string fname=Request.QueryString["fdel"].ToString();
 			DeleteFile(fname);

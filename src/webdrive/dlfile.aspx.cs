@@ -36,10 +36,10 @@ namespace SAV
 			
 			if (CurentUserConfig==null)
 			{
-				Response.Redirect("Webdrive.aspx");
+				Response.Redirect("WebDrive.aspx");
 			}
 
-			LocalServerPath=wc.DataPath+"\\"+(string) CurentUserConfig["Login"]+"\\";
+			LocalServerPath=wc.DataPath+Path.DirectorySeparatorChar+(string) CurentUserConfig["Login"]+Path.DirectorySeparatorChar;
 
 			string fname=Server.UrlDecode(Request.QueryString["dlfile"].ToString());
 			Response.ContentType="application/octet-stream";
