@@ -61,8 +61,9 @@ namespace SAV
 			ArrayList myarr=getfileslist((string) CurentUserConfig["Login"]);
 			foreach(string myfile in myarr)
 			{
-				string fname=Server.UrlEncode(getfilefromfullpath(myfile));
-				Response.Write("<a href=\"dlfile.aspx?dlfile="+fname+"\">"+getfilefromfullpath(myfile)+"</a> <a href=\"delete.aspx?fdel="+fname+"\">delete</a><br>");
+				string fname=getfilefromfullpath(myfile);
+				string url=Server.UrlEncode(fname);
+				Response.Write("<a href=\"dlfile.aspx?dlfile="+url+"\">"+fname+"</a> <a href=\"delete.aspx?fdel="+url+"\">delete</a><br>");
 			}
 		}
 
