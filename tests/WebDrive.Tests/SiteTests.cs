@@ -15,19 +15,20 @@ namespace SAV.Tests
 	public class Site : IDisposable
 	{
 		public const string Url="http://127.0.0.1:8080/";
-		public string Root;
 		public string SitePath;
+		public string ConfigFile;
 		Process start;
 
 		public Site()
 		{
-			Root=AppContext.BaseDirectory;
-			while (!File.Exists(Path.Combine(Root,"start")))
+			string root=AppContext.BaseDirectory;
+			while (!File.Exists(Path.Combine(root,"start")))
 			{
-				Root=Path.GetDirectoryName(Root.TrimEnd('/'));
+				root=Path.GetDirectoryName(root.TrimEnd('/'));
 			}
-			SitePath=Path.Combine(Root,"src","webdrive");
-			start=Process.Start(new ProcessStartInfo(Path.Combine(Root,"start")) { WorkingDirectory=Root });
+			SitePath=Path.Combine(root,"src","webdrive");
+			ConfigFile=Path.Combine(SitePath,"WebDriveConfig.xml");
+			start=Process.Start(new ProcessStartInfo(Path.Combine(root,"start")) { WorkingDirectory=root });
 			HttpClient client=new HttpClient();
 			for (DateTime end=DateTime.Now.AddMinutes(3);DateTime.Now<end && !start.HasExited;Thread.Sleep(1000))
 			{
@@ -168,7 +169,7 @@ namespace SAV.Tests
 			Assert.Equal("attachment;filename=dl file.bin",response.Content.Headers.NonValidated["Content-Disposition"].ToString());
 			Assert.Equal(data,response.Content.ReadAsByteArrayAsync().Result);
 
-			string config=Path.Combine(site.SitePath,"WebDriveConfig.xml");
+			string config=site.ConfigFile;
 			string saved=File.ReadAllText(config);
 			try
 			{
@@ -215,7 +216,7 @@ namespace SAV.Tests
 		[Fact]
 		public void FirstRequestWritesTheDefaultSettings()
 		{
-			string config=Path.Combine(site.SitePath,"WebDriveConfig.xml");
+			string config=site.ConfigFile;
 			string saved=File.ReadAllText(config);
 			try
 			{
