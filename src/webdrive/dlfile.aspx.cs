@@ -44,7 +44,6 @@ namespace SAV
 			string fname=Server.UrlDecode(Request.QueryString["dlfile"].ToString());
 			Response.ContentType="application/octet-stream";
 			Response.AddHeader("Content-Disposition","attachment;filename="+fname);
-			Response.Flush();
 			s=Response.OutputStream;
 			
 			data=null;
@@ -58,7 +57,9 @@ namespace SAV
 			catch(Exception ex)
 			{
 				Console.WriteLine (ex.Message);
+				throw;
 			}
+			Response.Flush();
 			
 			/*If SpeedLimit is 0, data is sent in blocks of 2048 bytes without any pause,
 			else a block of SpeedLimit*100 bytes is sent every 100 milliseconds*/

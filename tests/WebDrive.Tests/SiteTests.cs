@@ -168,6 +168,7 @@ namespace SAV.Tests
 			HttpResponseMessage response=client.GetAsync("dlfile.aspx?dlfile=dl+file.bin").Result;
 			Assert.Equal("attachment;filename=dl file.bin",response.Content.Headers.NonValidated["Content-Disposition"].ToString());
 			Assert.Equal(data,response.Content.ReadAsByteArrayAsync().Result);
+			Assert.False(client.GetAsync("dlfile.aspx?dlfile=missing.bin").Result.IsSuccessStatusCode);
 
 			string config=site.ConfigFile;
 			string saved=File.ReadAllText(config);
