@@ -3,6 +3,7 @@ using System.Web;
 using System.Collections;
 using System.Data;
 using System.IO;
+using System.Security.Cryptography;
 
 namespace SAV
 {
@@ -34,7 +35,7 @@ namespace SAV
 				Login=(string) dr["login"];
 				Password=(string)dr["password"];
 
-				if (Login==flogin && Password==fpassword)
+				if (Login==flogin && Password==HashPassword(fpassword,Password.Split(':')[0]))
 				{
 					UserInfo myUserInfo=new UserInfo();
 					myUserInfo.id=Id;
@@ -48,6 +49,13 @@ namespace SAV
 			retval.login="-1";
 			retval.password="-1";
 			return(retval);
+		}
+
+		//A password is stored as "salt:hash", both in base64, the hash being PBKDF2-SHA256 of 100000 rounds
+		static string HashPassword(string password,string salt)
+		{
+			Rfc2898DeriveBytes myHash=new Rfc2898DeriveBytes(password,Convert.FromBase64String(salt),100000,HashAlgorithmName.SHA256);
+			return salt+":"+Convert.ToBase64String(myHash.GetBytes(32));
 		}
 		
 		public UserConfig GetUserConfig(string id)

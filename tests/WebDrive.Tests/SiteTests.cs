@@ -126,6 +126,9 @@ namespace SAV.Tests
 			HttpResponseMessage wrong=Login(client,"demo","nope");
 			Assert.Equal(HttpStatusCode.OK,wrong.StatusCode);
 			Assert.Contains("Invalid Login/Password",wrong.Content.ReadAsStringAsync().Result);
+			// the store holds no password as it is typed
+			string stored=XDocument.Load(Path.Combine(site.SitePath,"Users.xml")).Root.Element("Users").Element("password").Value;
+			Assert.Contains("Invalid Login/Password",Login(client,"demo",stored).Content.ReadAsStringAsync().Result);
 			HttpResponseMessage right=Login(client,"demo","demo");
 			Assert.Equal(HttpStatusCode.Found,right.StatusCode);
 			Assert.EndsWith("/MyWebDrive.aspx",right.Headers.Location.ToString());
