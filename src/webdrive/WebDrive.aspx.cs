@@ -23,9 +23,7 @@ namespace SAV
 		private void Page_Load(object sender, System.EventArgs e)
 		{
 			XmlDB mydb=new XmlDB();
-			String PATH_INFO;
 			String PATH_TRANSLATED;
-			PATH_INFO=Request.ServerVariables["PATH_INFO"];
 			PATH_TRANSLATED=Request.ServerVariables["PATH_TRANSLATED"];
 			wc=mydb.GetWebDriveConfig(PATH_TRANSLATED);
 		}

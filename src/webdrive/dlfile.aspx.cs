@@ -25,10 +25,8 @@ namespace SAV
 		{
 			XmlDB mydb=new XmlDB();
 			
-			String PATH_INFO;
 			String PATH_TRANSLATED;
 			
-			PATH_INFO=Request.ServerVariables["PATH_INFO"];
 			PATH_TRANSLATED=Request.ServerVariables["PATH_TRANSLATED"];
 
 			wc=mydb.GetWebDriveConfig(PATH_TRANSLATED);
