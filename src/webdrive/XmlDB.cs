@@ -76,20 +76,18 @@ namespace SAV
 			return myuserconfig;
 		}
 
-		public WebDriveConfig GetWebDriveConfig(string BaseUrl)
+		public WebDriveConfig GetWebDriveConfig(string PagePath)
 		{
-			string myFilePath=BaseUrl;
-			string myFilePath2="";
+			string myFilePath=PagePath;
+			string path="";
 
 			string[] arr=myFilePath.Split(Path.DirectorySeparatorChar);
 			for (int i=0;i<arr.Length-1;i++)
 			{
-				myFilePath2=myFilePath2+arr[i]+Path.DirectorySeparatorChar;
+				path=path+arr[i]+Path.DirectorySeparatorChar;
 			}
 			
-			myFilePath=myFilePath2+"WebDriveConfig.xml";
-			string path=myFilePath2;
-			myFilePath2=myFilePath2+"WebDriveConfig.xml";
+			myFilePath=path+"WebDriveConfig.xml";
 
 			if (!File.Exists(myFilePath))
 			{
@@ -109,12 +107,12 @@ namespace SAV
 			
 		
 			CurDB.ReadXml(myFilePath);
-			DataRowCollection myrights=CurDB.Tables["Config"].Rows;
+			DataRowCollection myconfigrows=CurDB.Tables["Config"].Rows;
 			string myXmlPath="";
 			string myDataPath="";		
 			string mySpeedLimit="";
 	
-			foreach (DataRow myrow in myrights)
+			foreach (DataRow myrow in myconfigrows)
 			{
 				myXmlPath=path+"Users.xml";
 				myDataPath=(string)myrow["DataPath"];
