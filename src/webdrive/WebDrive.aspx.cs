@@ -69,10 +69,8 @@ namespace SAV
 		
 		public bool UserExist(string flogin,string fpassword)
 		{
-			string dbfilepath=wc.XmlPath;
-			XmlDB mydb=new XmlDB(dbfilepath);
-			UserInfo myuserinfo=new UserInfo();
-			myuserinfo=mydb.UserExist(flogin,fpassword);//Donne l'id de l'utilisateur
+			XmlDB mydb=new XmlDB(wc.XmlPath);
+			UserInfo myuserinfo=mydb.UserExist(flogin,fpassword);//Donne l'id de l'utilisateur
 			if (myuserinfo.id=="-1")
 			{
 				return false;
