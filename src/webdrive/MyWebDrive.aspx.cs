@@ -44,8 +44,7 @@ namespace SAV
 		public ArrayList getfileslist(string login)
 		{
 			ArrayList myarr=new ArrayList();
-			string path =LocalServerPath;
-			string[] fileArray = System.IO.Directory.GetFiles(path);
+			string[] fileArray = Directory.GetFiles(LocalServerPath);
 			foreach (string fi in fileArray)
 			{
 				myarr.Add(fi);
@@ -74,8 +73,7 @@ namespace SAV
 		
 		public void UploadFile(object Sender,EventArgs E)
 		{
-			int i=0;
-			for (i = 0; i < Request.Files.Count; i++)
+			for (int i = 0; i < Request.Files.Count; i++)
 				{
 
 				HttpPostedFile file = Request.Files[i];
@@ -88,7 +86,6 @@ namespace SAV
 				// Get a few props of the posted file
 		
 				string fileName = file.FileName.Substring( file.FileName.LastIndexOf( "\\" ) + 1 );
-				string contentType = file.ContentType;
 				int contentLength = file.ContentLength;
 				
 				if ( contentLength <= 0 )
@@ -97,12 +94,6 @@ namespace SAV
 				}
 				else
 				{
-
-					string rfileName = Request.QueryString.Get("filename");
-					if (rfileName=="")
-					{
-						rfileName=fileName;
-					}
 					file.SaveAs(LocalServerPath+Path.GetFileName(fileName));
 				}
 			}
