@@ -12,7 +12,6 @@ namespace SAV
 	public class DLFile : System.Web.UI.Page
 	{
 		public string LocalServerPath="";
-		System.Timers.Timer timer=new System.Timers.Timer();
 		byte[] data=null;
 		Stream s=null;
 		int blocksize=1000;
