@@ -102,7 +102,7 @@ namespace SAV
 				dr["SpeedLimit"]="0";
 				myDS.Tables["Config"].Rows.Add(dr);
 
-				myDS.WriteXml(path+"WebDriveConfig.xml");
+				myDS.WriteXml(myFilePath);
 			}
 			
 		
